@@ -212,7 +212,7 @@ namespace CUFU {
 			// red icon.
 			int active_com = program1.verify_list_integrety_and_give_active_list(temp_devs);
 			this.setIconWithCardNum(active_com);
-			this.setmouseoverText(found_list);
+			this.setmouseoverText(found_list, temp_devs);
 
 			//clean up
 			program1 = null;
@@ -257,11 +257,13 @@ namespace CUFU {
 			// Hide the icon first so it does not stay in the tray after exit.
 			this.notifyIcon1.Visible = false;
 			this.Close();   // END   
+			// Mono ignores Close() on a disabled form, so the message loop is ended as well.
+			Application.Exit();
 		}
 		#endregion
 
 		#region "Misc"
-		private void setmouseoverText(List<int> passed_list) {
+		private void setmouseoverText(List<int> passed_list, List<COMDevice> passed_devs) {
 			//just sets mouseover text
 			string mostOpts = " found on COMs: ";
 			string deviceName = this.public_device_name;
@@ -277,9 +279,7 @@ namespace CUFU {
 				if(passed_list.Count > 0 && passed_list.Count < 10) {
 					//ok ok all together now-->
 					foreach(int i in passed_list) {
-						// Shows the match's position in the sorted list plus one, not its COM
-						// number.
-						mostOpts += " " + (i + 1) + ",";
+						mostOpts += " " + passed_devs[i].com_number + ",";
 					}
 				} else if(passed_list.Count > 25)
 					mostOpts += "\r\nOver 10 Cards Founds";
