@@ -76,6 +76,7 @@ namespace CUFU {
 		private bool scan_registry() {
 			RegistryKey registry_location = Registry.CurrentUser;
 			registry_location = registry_location.OpenSubKey("Software", true);
+			RegistryKey software_location = registry_location;
 
 			//only want to create the key if it's needed
 			try {
@@ -87,11 +88,11 @@ namespace CUFU {
 			// OpenSubKey returns null rather than throwing when the key is missing, so the key is
 			// created here.
 			if(registry_location == null) {
-				registry_location = Registry.CurrentUser;
-				registry_location = registry_location.OpenSubKey("Software", true);
+				registry_location = software_location;
 				registry_location.CreateSubKey("CUF");
 				registry_location = registry_location.OpenSubKey("CUF", true);
 			}
+			software_location.Close();
 
 			//So test if the key is set...
 			try {
@@ -141,6 +142,7 @@ namespace CUFU {
 		private bool setRegistry_history(string passedString) {
 			RegistryKey registry_location = Registry.CurrentUser;
 			registry_location = registry_location.OpenSubKey("Software", true);
+			RegistryKey software_location = registry_location;
 
 			//only want to create the key if it's needed
 			try {
@@ -150,11 +152,11 @@ namespace CUFU {
 				registry_location = registry_location.OpenSubKey("CUF", true);
 			}
 			if(registry_location == null) {
-				registry_location = Registry.CurrentUser;
-				registry_location = registry_location.OpenSubKey("Software", true);
+				registry_location = software_location;
 				registry_location.CreateSubKey("CUF");
 				registry_location = registry_location.OpenSubKey("CUF", true);
 			}
+			software_location.Close();
 
 			//So test if the key is set...
 			try {
@@ -234,23 +236,23 @@ namespace CUFU {
 				//if false run the forms
 				this.scanforcable();
 			}
-			setForm = null;
 			if(setForm != null) 
 				setForm.Dispose();
+			setForm = null;
 		}
 		public void showAbout(object sender, EventArgs e) {
 			Subforms.About aboutForm = new Subforms.About();
 			aboutForm.ShowDialog();
-			aboutForm = null;
 			if(aboutForm != null) 
 				aboutForm.Dispose();
+			aboutForm = null;
 		}
 		public void showUpdates(object sender, EventArgs e) {
-			Subforms.Update_Form updateForm = new Subforms.Update_Form(this.public_version_number,"http://programs.cable-finder.example/CUFU/","http://programs2.cable-finder.example/CUFU/","CUFU.exe");
+			Subforms.Update_Form updateForm = new Subforms.Update_Form(this.public_version_number,"https://programs.cable-finder.example/CUFU/","https://programs2.cable-finder.example/CUFU/","CUFU.exe");
 			updateForm.ShowDialog();
-			updateForm = null;
 			if(updateForm != null)
 				updateForm.Dispose();
+			updateForm = null;
 		}
 
 		public void ExitControlForm(object sender, EventArgs e) {
@@ -281,7 +283,7 @@ namespace CUFU {
 					foreach(int i in passed_list) {
 						mostOpts += " " + passed_devs[i].com_number + ",";
 					}
-				} else if(passed_list.Count > 25)
+				} else if(passed_list.Count >= 10)
 					mostOpts += "\r\nOver 10 Cards Founds";
 				else
 					mostOpts += "\r\nNo Cards Found";

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -49,6 +50,31 @@ namespace CUFU.Tests {
 		public void The_mirror_answers_when_the_update_server_refuses() {
 			Assert.Equal(Tuple.Create("A newer version is ready to download.", true), check("1.01"));
 			Assert.Equal(Tuple.Create("CUFU is up to date.", false), check("1.00"));
+		}
+
+		[Fact]
+		public void The_tray_asks_the_update_server_over_TLS() {
+			TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			string request = null;
+			new Thread(() => {
+				using(TcpClient client = proxy.AcceptTcpClient()) {
+					request = new StreamReader(client.GetStream()).ReadLine();
+					proxy.Stop();
+				}
+			}) { IsBackground = true }.Start();
+			IWebProxy system_proxy = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port);
+			Tray_Holder tray = new Tray_Holder();
+			try {
+				Func<Exception> shown = Tray.when_shown<Update_Form>(form => form.Close());
+				tray.showUpdates(null, EventArgs.Empty);
+				Assert.Null(shown());
+				Assert.Equal("CONNECT programs.cable-finder.example:443 HTTP/1.1", request);
+			} finally {
+				WebRequest.DefaultWebProxy = system_proxy;
+				Tray.close(tray);
+			}
 		}
 
 		[Fact]

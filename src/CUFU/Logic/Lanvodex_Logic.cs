@@ -30,7 +30,6 @@ namespace CUFU.Logic {
 					}
 					result = null;
 				}
-				mos = null;
 				enumerationOptions = null;
 			} finally {
 				if(mos != null)
