@@ -303,9 +303,9 @@ namespace CUFU {
 			mostOpts = null;
 			deviceName = null;
 		}
-		private string simpleTrueFalse(bool passedInt) {
+		private string simpleTrueFalse(bool passedBool) {
 			//fail case 0, it means it will always return true on set
-			if(passedInt == true)
+			if(passedBool == true)
 				return "True";
 			//so it can only be false then, but still should presume false
 			//just in case some error gets set.
