@@ -184,9 +184,9 @@ namespace CUFU {
 			bool passed = scan_registry();
 			if(passed == false)
 				return; //your registry is boned son
-			Lanvodex_Logic program1 = new Lanvodex_Logic();
-			List<COMDevice> temp_devs = program1.findcomports();
-			List<int> found_list = program1.find_with_name(temp_devs,public_device_name);
+			Lanvodex_Logic logic = new Lanvodex_Logic();
+			List<COMDevice> temp_devs = logic.findcomports();
+			List<int> found_list = logic.find_with_name(temp_devs,public_device_name);
 			int[] history = new int[2]{-1,-1}; 
 			if(found_list.Count >= 1) {
 				// Matches follow ascending COM order, so "Last" picks the highest-numbered
@@ -212,12 +212,12 @@ namespace CUFU {
 
 			// Returns the COM number of the marked device, or 0 when none matched, which shows the
 			// red icon.
-			int active_com = program1.verify_list_integrety_and_give_active_list(temp_devs);
+			int active_com = logic.verify_list_integrety_and_give_active_list(temp_devs);
 			this.setIconWithCardNum(active_com);
 			this.setmouseoverText(found_list, temp_devs);
 
 			//clean up
-			program1 = null;
+			logic = null;
 			found_list = null;
 			temp_devs.Clear();
 			temp_devs = null;
